@@ -68,12 +68,12 @@ namespace RecorderEngine
 
         private void EncoderThread()
         {
-            while(running)
+            while (running || !pcmData.IsEmpty)
             {
                 try
                 {
                     dataReady.WaitOne(500);
-                    while (running && pcmData.TryDequeue(out short[] data))
+                    while (pcmData.TryDequeue(out short[] data))
                     {
                         // convert to byte array
                         var bytedata = GetBytesFromShort(data);
