@@ -1,14 +1,15 @@
-namespace RecorderEngine.Maintenance;
-
-/// <summary>
-/// Writes the library's log messages to standard error.
-/// </summary>
-public class LogManager
+namespace RecorderEngine.Maintenance
 {
-    public static LogManager Instance { get; } = new();
-
-    public void LogMessage(string level, string message)
+    /// <summary>
+    /// Writes the library's log messages to standard error.
+    /// </summary>
+    public class LogManager
     {
-        Console.Error.WriteLine($"{DateTime.Now:O} {level}: {message}");
+        public static LogManager Instance { get; } = new();
+
+        public void LogMessage(string level, string message)
+        {
+            Console.Error.WriteLine($"{DateTime.Now:O} {level}: {message}");
+        }
     }
 }
