@@ -53,7 +53,7 @@ namespace RecorderEngine
                 return;
 
             running = true;
-            convertThread = new Thread(new ThreadStart(() => { EncoderThread(); }));
+            convertThread = new Thread(EncoderThread);
             convertThread.IsBackground = true;
             convertThread.Start();
         }
